@@ -14,6 +14,7 @@ using Valrizo.T4I.Types.Interfaces;
 using Inventor;
 using log4net;
 using Icon = System.Drawing.Icon;
+using Environment = System.Environment;
 using Valrizo.T4I.Labs.Colorizer;
 using Valrizo.T4I.Labs.CommandSearch;
 using Valrizo.T4I.Labs.GA4;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Input;
+using Environment = System.Environment;
 
 namespace Valrizo.T4I.Labs
 {

@@ -23,6 +23,25 @@ namespace Valrizo.T4I.Labs.AutoProperties
 			watchedDocuments = new List<DocumentEventsWatcher>();
 		}
 
+		public void Start()
+		{
+			if(running) { return; }
+			applicationEvents = inventor.ApplicationEvents;
+			if(checkOnNewDocument) { applicationEvents.OnNewDocument += ApplicationEvents_OnNewDocument; }
+			if(checkOnOpenDocument) { applicationEvents.OnOpenDocument += ApplicationEvents_OnOpenDocument; }
+			running = true;
+		}
+
+		public void Stop()
+		{
+			if(!running) { return; }
+			applicationEvents.OnNewDocument -= ApplicationEvents_OnNewDocument;
+			applicationEvents.OnOpenDocument -= ApplicationEvents_OnOpenDocument;
+			foreach(var watcher in watchedDocuments) { watcher.Dispose(); }
+			watchedDocuments.Clear();
+			running = false;
+		}
+
 		private void ApplicationEvents_OnNewDocument(_Document documentObject, EventTimingEnum beforeOrAfter, NameValueMap context, out HandlingCodeEnum handlingCode)
 		{
 			// The event is reported handled even when ignored.

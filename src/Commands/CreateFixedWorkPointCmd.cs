@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using Inventor;
+using Application = Inventor.Application;
 using Valrizo.T4I.Labs.Configuration;
 using Valrizo.T4I.Labs.UI.CreateFixedWorkPoint;
 using Valrizo.ArkDev.InventorCommon.CommandBase;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using log4net;
 using Inventor;
+using Application = Inventor.Application;
 using Valrizo.T4I.Labs.Configuration;
 using Valrizo.T4I.Labs.UI.CreateFixedWorkPoint;
 using Valrizo.ArkDev.InventorCommon.CommandBase;

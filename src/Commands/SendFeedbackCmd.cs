@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Globalization;
 using Inventor;
 using log4net;
-using Valrizo.T4I.Labs.UI.Feedback;
 using Valrizo.T4I.Types.Impl;
 using Valrizo.ArkDev.InventorCommon.CommandBase;
 

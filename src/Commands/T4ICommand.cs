@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using Inventor;
 using log4net;
-using Valrizo.T4I.Labs.Helpers;
 using Valrizo.ArkDev.InventorCommon.CommandBase;
 
 namespace Valrizo.T4I.Labs.Commands
