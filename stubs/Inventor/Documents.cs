@@ -489,7 +489,8 @@ namespace Inventor
         public AssetValue this[string name] =>
             name == "generic_diffuse" ? diffuse : throw new ArgumentException($"No asset value '{name}'");
 
-        public bool IsUsed => Document.ComponentDefinition.Occurrences
+        /// <summary>The document's own "Default" appearance always counts as used, so it is never deleted.</summary>
+        public bool IsUsed => Name == "Default" || Document.ComponentDefinition.Occurrences
             .Concat(Document.ComponentDefinition.Occurrences.AllLeafOccurrences)
             .Any(o => o.Appearance == this);
 
