@@ -28,6 +28,11 @@ namespace Valrizo.T4I.Labs.Commands
             // Clearing the previous selection and closedCalled before each modal show keeps state
             // from the last session from leaking into this one.
             this.commandSearch.SelectedCommand = null;
+            // CloseWindow reads Application.Current, which a host that is no WPF program doesn't create.
+            if (System.Windows.Application.Current == null)
+            {
+                new System.Windows.Application { ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown };
+            }
             // The theme name picks the dark or light window; any name other than "DarkTheme" gets
             // the light one.
             if (this.commandSearch.activeTheme.Name == "DarkTheme")
