@@ -155,9 +155,11 @@ namespace Valrizo.T4I.Labs
             else if ((lastActiveDoc != null) && sessionRegistry.TryGetValue(doc, out record))
             {
                 // getting the record from the last active doc
-                sessionRegistry.TryGetValue(lastActiveDoc, out record);
+                sessionRegistry.TryGetValue(lastActiveDoc, out InvAddIn.Record lastRecord);
                 if (sessionRegistry == null) return;
-                IncrementTimeIfIdleLimitNotExceeded(record);
+                IncrementTimeIfIdleLimitNotExceeded(lastRecord);
+                lastRecord.DocsLastTimeStamp = currentTime;
+                // The document activated again counts from now, as a new one does.
                 record.DocsLastTimeStamp = currentTime;
             }
 
