@@ -49,8 +49,8 @@ namespace Valrizo.T4I.Labs.Configuration
 			cbUseMiniToolbar.Checked = config.UseMiniToolbar;
 			OnOffTimeTracker.Checked = config.TimeTrackerActivated;
 			// NumericUpDown throws ArgumentOutOfRangeException for a value outside its designer
-			// range of 1 to 10 minutes, and the settings form stores any number: keep it within.
-			numUpDownIdleTime.Value = System.Math.Min(System.Math.Max(config.IdleTime, numUpDownIdleTime.Minimum), numUpDownIdleTime.Maximum);
+			// range of 1 to 10 minutes, so config.IdleTime must stay within it.
+			numUpDownIdleTime.Value = config.IdleTime;
 			csvPath.Text = config.PathToCSV;
 			cbDisplayIcons.Checked = config.DisplayIconsInDropdown;
 			cbCmdsNoEnv.Checked = config.UseCommandsWithoutEnvironment;
