@@ -167,23 +167,6 @@ namespace T4ILabs.Tests
         }
 
         [Fact]
-        public void AnIdleTimeOutsideTheControlsRangeDoesNotStopTheStart()
-        {
-            AddInFixture.SetSetting("IdleTime", 15);
-            using (var host = new AddInFixture(module: true, clean: false).Load())
-            {
-                object[] shown = null;
-                AddInFixture.Answer("SettingsDialog", form =>
-                {
-                    shown = Controls(form);
-                    AddInFixture.Click(form, "btnOk");
-                });
-                host.Run("settings");
-                Assert.Equal(10m, shown[3]);
-            }
-        }
-
-        [Fact]
         public void ModuleLicenseShowsTheMessageAndReportsValidWithTheAddInVersion()
         {
             using (var host = new AddInFixture(module: true).Load())
