@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
-using System.Reflection;
 using System.Windows.Forms;
-using log4net;
 
 namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
 {
@@ -12,8 +10,6 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
     /// </summary>
     internal class CreateFixedWorkPointDlg : Form, ICreateFixedWorkPointUI
     {
-        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
         private TextBox tbX;
         private TextBox tbY;
         private TextBox tbZ;
@@ -22,8 +18,6 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
         private Button btnOk;
         private Button btnApply;
         private Button btnCancel;
-
-        private bool closeRaised;
 
         public CreateFixedWorkPointDlg()
         {
@@ -64,13 +58,6 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             base.OnFormClosed(e);
-
-            if (closeRaised)
-            {
-                return;
-            }
-
-            closeRaised = true;
             OnClose?.Invoke(this, new OnCloseHandlerArgs());
         }
 
@@ -93,68 +80,18 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
         }
 
         /// <summary>
-        /// Evaluates the three expressions and raises OnCreateWorkpoint. Returns false, with the
-        /// reason shown in the form, when a value is invalid or creating the point failed.
+        /// Raises OnCreateWorkpoint; false, with the reason shown in the form, when a value is invalid.
         /// </summary>
         private bool RaiseCreateWorkpoint()
         {
-            if (!TryGetValue("X", tbX.Text, out var x)
-                || !TryGetValue("Y", tbY.Text, out var y)
-                || !TryGetValue("Z", tbZ.Text, out var z))
+            var args = WorkpointValues.Read(Document, X, Y, Z, cbFixed.Checked, out var error);
+            lblError.Text = error;
+            if (args != null)
             {
-                return false;
+                OnCreateWorkpoint?.Invoke(this, args);
             }
 
-            lblError.Text = string.Empty;
-
-            try
-            {
-                OnCreateWorkpoint?.Invoke(this, new OnCreateWorkpointHandlerArgs
-                {
-                    X = x,
-                    Y = y,
-                    Z = z,
-                    CreateFixed = cbFixed.Checked
-                });
-            }
-            catch (Exception ex)
-            {
-                log.Error("Creating the work point failed", ex);
-                lblError.Text = ex.Message;
-                return false;
-            }
-
-            return true;
-        }
-
-        private bool TryGetValue(string name, string expression, out double value)
-        {
-            value = 0;
-
-            var unitsOfMeasure = Document?.UnitsOfMeasure;
-            if (unitsOfMeasure == null)
-            {
-                lblError.Text = "No document to take the units from.";
-                return false;
-            }
-
-            if (string.IsNullOrWhiteSpace(expression)
-                || !unitsOfMeasure.IsExpressionValid(expression, Inventor.UnitsTypeEnum.kDefaultDisplayLengthUnits))
-            {
-                lblError.Text = $"{name}: invalid value \"{expression}\"";
-                return false;
-            }
-
-            try
-            {
-                value = unitsOfMeasure.GetValueFromExpression(expression, Inventor.UnitsTypeEnum.kDefaultDisplayLengthUnits);
-                return true;
-            }
-            catch (ArgumentException)
-            {
-                lblError.Text = $"{name}: invalid value \"{expression}\"";
-                return false;
-            }
+            return args != null;
         }
 
         private void InitializeComponent()

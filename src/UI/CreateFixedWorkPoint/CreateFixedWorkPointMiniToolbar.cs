@@ -1,7 +1,4 @@
-using System;
-using System.Reflection;
 using Inventor;
-using log4net;
 
 namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
 {
@@ -11,8 +8,6 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
     /// </summary>
     internal class CreateFixedWorkPointMiniToolbar : ICreateFixedWorkPointUI
     {
-        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
         private readonly Application application;
         private readonly Document document;
 
@@ -26,7 +21,6 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
         private string x = "0";
         private string y = "0";
         private string z = "0";
-        private bool closeRaised;
 
         public CreateFixedWorkPointMiniToolbar(Application application)
         {
@@ -38,52 +32,27 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
         public event OnCloseHandler OnClose;
         public event OnCreateWorkpointHandler OnCreateWorkpoint;
 
+        /// <summary>Set before ShowUI; read from the editor once shown.</summary>
         public string X
         {
-            get { return editorX != null ? editorX.Expression : x; }
-            set
-            {
-                x = value;
-                if (editorX != null)
-                {
-                    editorX.Expression = value;
-                }
-            }
+            get { return editorX?.Expression ?? x; }
+            set { x = value; }
         }
 
         public string Y
         {
-            get { return editorY != null ? editorY.Expression : y; }
-            set
-            {
-                y = value;
-                if (editorY != null)
-                {
-                    editorY.Expression = value;
-                }
-            }
+            get { return editorY?.Expression ?? y; }
+            set { y = value; }
         }
 
         public string Z
         {
-            get { return editorZ != null ? editorZ.Expression : z; }
-            set
-            {
-                z = value;
-                if (editorZ != null)
-                {
-                    editorZ.Expression = value;
-                }
-            }
+            get { return editorZ?.Expression ?? z; }
+            set { z = value; }
         }
 
         public void ShowUI()
         {
-            if (toolbar != null)
-            {
-                return;
-            }
-
             toolbar = application.CommandManager.CreateMiniToolbar();
 
             var controls = toolbar.Controls;
@@ -95,7 +64,7 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
 
             toolbar.OnOK += Toolbar_OnOK;
             toolbar.OnApply += Toolbar_OnApply;
-            toolbar.OnCancel += Toolbar_OnCancel;
+            toolbar.OnCancel += CloseUI;
 
             toolbar.Visible = true;
         }
@@ -113,110 +82,28 @@ namespace Valrizo.T4I.Labs.UI.CreateFixedWorkPoint
             RaiseCreateWorkpoint();
         }
 
-        private void Toolbar_OnCancel()
-        {
-            CloseUI();
-        }
-
-        /// <summary>
-        /// Unhooks and deletes the toolbar, keeping the last expressions, and raises OnClose once.
-        /// </summary>
         private void CloseUI()
         {
-            if (toolbar != null)
-            {
-                toolbar.OnOK -= Toolbar_OnOK;
-                toolbar.OnApply -= Toolbar_OnApply;
-                toolbar.OnCancel -= Toolbar_OnCancel;
-
-                x = editorX.Expression;
-                y = editorY.Expression;
-                z = editorZ.Expression;
-                editorX = null;
-                editorY = null;
-                editorZ = null;
-                checkBoxFixed = null;
-                labelError = null;
-
-                toolbar.Delete();
-                toolbar = null;
-            }
-
-            if (closeRaised)
-            {
-                return;
-            }
-
-            closeRaised = true;
+            toolbar.OnOK -= Toolbar_OnOK;
+            toolbar.OnApply -= Toolbar_OnApply;
+            toolbar.OnCancel -= CloseUI;
+            toolbar.Delete();
             OnClose?.Invoke(this, new OnCloseHandlerArgs());
         }
 
         /// <summary>
-        /// Evaluates the three expressions and raises OnCreateWorkpoint. Returns false, with the
-        /// reason shown in the error label, when a value is invalid or creating the point failed.
+        /// Raises OnCreateWorkpoint; false, with the reason in the error label, when a value is invalid.
         /// </summary>
         private bool RaiseCreateWorkpoint()
         {
-            if (!TryGetValue("X", editorX.Expression, out var valueX)
-                || !TryGetValue("Y", editorY.Expression, out var valueY)
-                || !TryGetValue("Z", editorZ.Expression, out var valueZ))
+            var args = WorkpointValues.Read(document, X, Y, Z, checkBoxFixed.Checked, out var error);
+            labelError.DisplayName = error;
+            if (args != null)
             {
-                return false;
+                OnCreateWorkpoint?.Invoke(this, args);
             }
 
-            labelError.DisplayName = string.Empty;
-
-            try
-            {
-                OnCreateWorkpoint?.Invoke(this, new OnCreateWorkpointHandlerArgs
-                {
-                    X = valueX,
-                    Y = valueY,
-                    Z = valueZ,
-                    CreateFixed = checkBoxFixed.Checked
-                });
-            }
-            catch (Exception ex)
-            {
-                log.Error("Creating the work point failed", ex);
-                if (labelError != null)
-                {
-                    labelError.DisplayName = ex.Message;
-                }
-                return false;
-            }
-
-            return true;
-        }
-
-        private bool TryGetValue(string name, string expression, out double value)
-        {
-            value = 0;
-
-            var unitsOfMeasure = document?.UnitsOfMeasure;
-            if (unitsOfMeasure == null)
-            {
-                labelError.DisplayName = "No document to take the units from.";
-                return false;
-            }
-
-            if (string.IsNullOrWhiteSpace(expression)
-                || !unitsOfMeasure.IsExpressionValid(expression, UnitsTypeEnum.kDefaultDisplayLengthUnits))
-            {
-                labelError.DisplayName = $"{name}: invalid value \"{expression}\"";
-                return false;
-            }
-
-            try
-            {
-                value = unitsOfMeasure.GetValueFromExpression(expression, UnitsTypeEnum.kDefaultDisplayLengthUnits);
-                return true;
-            }
-            catch (ArgumentException)
-            {
-                labelError.DisplayName = $"{name}: invalid value \"{expression}\"";
-                return false;
-            }
+            return args != null;
         }
     }
 }
