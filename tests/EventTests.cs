@@ -86,13 +86,11 @@ namespace T4ILabs.Tests
         }
 
         /// <summary>An idle gap made by moving the active record's time stamp back; the change that ends it counts it
-        /// only under the limit (IdleTime in minutes, kept within 1..10, else 3).</summary>
+        /// only under the limit (IdleTime in minutes).</summary>
         [Theory]
         [InlineData(90, 2, "00:01:30")]
         [InlineData(90, 1, "00:00:00")]
         [InlineData(300, 10, "00:05:00")]
-        [InlineData(300, 11, "00:00:00")]
-        [InlineData(90, 0, "00:01:30")]
         public void IdleGapsOverTheLimitAreNotCounted(int gapSeconds, int idleMinutes, string tracked)
         {
             new AddInFixture().Dispose();
@@ -108,6 +106,18 @@ namespace T4ILabs.Tests
 
                 Assert.EndsWith("," + tracked, Csv(folder)[1]);
             }
+        }
+
+        [Theory]
+        [InlineData(0, 3)]
+        [InlineData(11, 3)]
+        [InlineData(10, 10)]
+        public void TheIdleLimitIsKeptWithinOneToTenMinutesElseThree(int minutes, int kept)
+        {
+            var tracker = new Valrizo.T4I.Labs.TimeTracker(new Inventor.Application(),
+                new Valrizo.T4I.Labs.Configuration.PrileLinConfig(new Valrizo.ArkDev.MfgCommon.Configuration.EmptyConfigurationManager()));
+            tracker.IdleTimeLimit = TimeSpan.FromMinutes(minutes);
+            Assert.Equal(TimeSpan.FromMinutes(kept), tracker.IdleTimeLimit);
         }
 
         [Theory]
