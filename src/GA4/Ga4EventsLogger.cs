@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Text;
 using log4net;
 using Newtonsoft.Json;
 
@@ -20,7 +18,6 @@ namespace Valrizo.T4I.Labs.GA4
         /// </summary>
         private const string EndpointVariable = "T4I_GA4_ENDPOINT";
         private const string DefaultEndpoint = "https://www.google-analytics.com/mp/collect";
-        private const int RequestTimeoutMs = 10000;
 
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -94,23 +91,10 @@ namespace Valrizo.T4I.Labs.GA4
                         }
                     })
                 });
-                var bytes = Encoding.UTF8.GetBytes(body);
-
-                var request = (HttpWebRequest)WebRequest.Create(GetRequestUrl());
-                request.Method = "POST";
-                request.ContentType = "application/json";
-                request.ContentLength = bytes.Length;
-                request.Timeout = RequestTimeoutMs;
-                request.ReadWriteTimeout = RequestTimeoutMs;
-
-                using (Stream stream = request.GetRequestStream())
+                using (var client = new WebClient())
                 {
-                    stream.Write(bytes, 0, bytes.Length);
-                }
-
-                using (var response = (HttpWebResponse)request.GetResponse())
-                {
-                    log.DebugFormat("GA4: {0} event(s) sent, status {1}.", toSend.Count, (int)response.StatusCode);
+                    client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    client.UploadString(GetRequestUrl(), body);
                 }
             }
             catch (Exception ex)
@@ -127,10 +111,7 @@ namespace Valrizo.T4I.Labs.GA4
                 endpoint = DefaultEndpoint;
             }
 
-            var separator = endpoint.Contains("?") ? "&" : "?";
-            return endpoint + separator
-                + "measurement_id=" + Uri.EscapeDataString(measurementId ?? "")
-                + "&api_secret=" + Uri.EscapeDataString(apiSecret ?? "");
+            return $"{endpoint}?measurement_id={Uri.EscapeDataString(measurementId)}&api_secret={Uri.EscapeDataString(apiSecret)}";
         }
     }
 }
