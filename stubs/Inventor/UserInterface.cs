@@ -202,13 +202,9 @@ namespace Inventor
             {
                 DisplayName = displayName,
                 InternalName = internalName,
-                Classification = classification,
-                ClientId = clientId,
                 DescriptionText = descriptionText,
-                TooltipText = toolTipText,
                 BuiltIn = string.IsNullOrEmpty(clientId),
-                standardIcon = standardIcon,
-                LargeIcon = largeIcon
+                standardIcon = standardIcon
             };
             definitions.Add(definition);
             return definition;
@@ -242,11 +238,7 @@ namespace Inventor
         public string DisplayName { get; internal set; }
         public string InternalName { get; internal set; }
         public string DescriptionText { get; internal set; }
-        public string TooltipText { get; internal set; }
-        public string ClientId { get; internal set; }
-        public CommandTypesEnum Classification { get; internal set; }
         public bool BuiltIn { get; internal set; }
-        public stdole.IPictureDisp LargeIcon { get; internal set; }
 
         /// <summary>
         /// The small icon; null when there is none, or when its picture has no handle on this host
@@ -422,7 +414,7 @@ namespace Inventor
                 throw new ArgumentException($"A dockable window named '{internalName}' already exists.", nameof(internalName));
             }
 
-            var window = new DockableWindow(application, clientId, internalName, title);
+            var window = new DockableWindow(application, internalName, title);
             windows.Add(window);
             return window;
         }
@@ -438,29 +430,14 @@ namespace Inventor
         private Form form;
         private string title;
 
-        internal DockableWindow(Application application, string clientId, string internalName, string title)
+        internal DockableWindow(Application application, string internalName, string title)
         {
             this.application = application;
-            ClientId = clientId;
             InternalName = internalName;
             this.title = title;
         }
 
-        public string ClientId { get; }
         public string InternalName { get; }
-
-        public string Title
-        {
-            get => title;
-            set
-            {
-                title = value;
-                if (form != null)
-                {
-                    form.Text = value;
-                }
-            }
-        }
 
         public bool Visible
         {
@@ -632,7 +609,7 @@ namespace Inventor
                 throw new ArgumentException($"A ribbon tab named '{internalName}' already exists.", nameof(internalName));
             }
 
-            var tab = new RibbonTab(this, displayName, internalName, clientId);
+            var tab = new RibbonTab(this, displayName, internalName);
             tabs.Add(tab);
             return tab;
         }
@@ -646,18 +623,16 @@ namespace Inventor
     {
         private readonly RibbonTabs owner;
 
-        internal RibbonTab(RibbonTabs owner, string displayName, string internalName, string clientId)
+        internal RibbonTab(RibbonTabs owner, string displayName, string internalName)
         {
             this.owner = owner;
             DisplayName = displayName;
             InternalName = internalName;
-            ClientId = clientId;
             RibbonPanels = new RibbonPanels();
         }
 
         public string DisplayName { get; }
         public string InternalName { get; }
-        public string ClientId { get; }
         public RibbonPanels RibbonPanels { get; }
         public void Delete() => owner.Remove(this);
     }
@@ -685,7 +660,7 @@ namespace Inventor
                 throw new ArgumentException($"A ribbon panel named '{internalName}' already exists.", nameof(internalName));
             }
 
-            var panel = new RibbonPanel(this, displayName, internalName, clientId);
+            var panel = new RibbonPanel(this, displayName, internalName);
             panels.Add(panel);
             return panel;
         }
@@ -699,18 +674,16 @@ namespace Inventor
     {
         private readonly RibbonPanels owner;
 
-        internal RibbonPanel(RibbonPanels owner, string displayName, string internalName, string clientId)
+        internal RibbonPanel(RibbonPanels owner, string displayName, string internalName)
         {
             this.owner = owner;
             DisplayName = displayName;
             InternalName = internalName;
-            ClientId = clientId;
             CommandControls = new CommandControls();
         }
 
         public string DisplayName { get; }
         public string InternalName { get; }
-        public string ClientId { get; }
         public CommandControls CommandControls { get; }
         public void Delete() => owner.Remove(this);
     }
@@ -732,14 +705,14 @@ namespace Inventor
                 throw new ArgumentNullException(nameof(buttonDefinition));
             }
 
-            var control = new CommandControl(this, buttonDefinition, useLargeIcon, showText);
+            var control = new CommandControl(this, buttonDefinition);
             controls.Add(control);
             return control;
         }
 
         public CommandControl AddSeparator()
         {
-            var control = new CommandControl(this, null, false, false);
+            var control = new CommandControl(this, null);
             controls.Add(control);
             return control;
         }
@@ -754,17 +727,13 @@ namespace Inventor
     {
         private readonly CommandControls owner;
 
-        internal CommandControl(CommandControls owner, ControlDefinition definition, bool useLargeIcon, bool showText)
+        internal CommandControl(CommandControls owner, ControlDefinition definition)
         {
             this.owner = owner;
             ControlDefinition = definition;
-            UseLargeIcon = useLargeIcon;
-            ShowText = showText;
         }
 
         public ControlDefinition ControlDefinition { get; }
-        public bool UseLargeIcon { get; set; }
-        public bool ShowText { get; set; }
         public void Delete() => owner.Remove(this);
     }
 
@@ -917,7 +886,7 @@ namespace Inventor
             row.Controls.Add(caption);
             row.Controls.Add(textBox);
             items.Controls.Add(row);
-            return new MiniToolbarValueEditor(internalName, valueUnitsType, textBox);
+            return new MiniToolbarValueEditor(textBox);
         }
 
         public MiniToolbarCheckBox AddCheckBox(string internalName, string displayName, string toolTipText, bool @checked)
@@ -925,7 +894,7 @@ namespace Inventor
             var checkBox = new CheckBox { Name = internalName, Text = displayName, Checked = @checked, AutoSize = true };
             toolTip.SetToolTip(checkBox, toolTipText);
             items.Controls.Add(checkBox);
-            return new MiniToolbarCheckBox(internalName, checkBox);
+            return new MiniToolbarCheckBox(checkBox);
         }
 
         public MiniToolbarLabel AddLabel(string internalName, string displayName, string toolTipText)
@@ -933,7 +902,7 @@ namespace Inventor
             var label = new Label { Name = internalName, Text = displayName, AutoSize = true };
             toolTip.SetToolTip(label, toolTipText);
             items.Controls.Add(label);
-            return new MiniToolbarLabel(internalName, label);
+            return new MiniToolbarLabel(label);
         }
     }
 
@@ -941,15 +910,10 @@ namespace Inventor
     {
         private readonly TextBox textBox;
 
-        internal MiniToolbarValueEditor(string internalName, UnitsTypeEnum valueUnitsType, TextBox textBox)
+        internal MiniToolbarValueEditor(TextBox textBox)
         {
-            InternalName = internalName;
-            ValueUnitsType = valueUnitsType;
             this.textBox = textBox;
         }
-
-        public string InternalName { get; }
-        public UnitsTypeEnum ValueUnitsType { get; }
 
         public string Expression
         {
@@ -962,13 +926,10 @@ namespace Inventor
     {
         private readonly CheckBox checkBox;
 
-        internal MiniToolbarCheckBox(string internalName, CheckBox checkBox)
+        internal MiniToolbarCheckBox(CheckBox checkBox)
         {
-            InternalName = internalName;
             this.checkBox = checkBox;
         }
-
-        public string InternalName { get; }
 
         public bool Checked
         {
@@ -981,13 +942,10 @@ namespace Inventor
     {
         private readonly Label label;
 
-        internal MiniToolbarLabel(string internalName, Label label)
+        internal MiniToolbarLabel(Label label)
         {
-            InternalName = internalName;
             this.label = label;
         }
-
-        public string InternalName { get; }
 
         public string DisplayName
         {
