@@ -27,7 +27,7 @@ namespace Valrizo.T4I.Labs.Colorizer
             get { return colorSets; }
             set
             {
-                colorSets = value?.ToList() ?? new List<IColorSet>();
+                colorSets = value.ToList();
                 RebuildRows();
             }
         }
@@ -65,11 +65,6 @@ namespace Valrizo.T4I.Labs.Colorizer
 
             foreach (var colorSet in colorSets)
             {
-                if (colorSet == null)
-                {
-                    continue;
-                }
-
                 rows.Controls.Add(CreateRow(colorSet));
             }
 
@@ -96,7 +91,7 @@ namespace Valrizo.T4I.Labs.Colorizer
             {
                 Name = "label",
                 AutoSize = true,
-                Text = FormatKey(colorSet),
+                Text = string.Format(colorSet.KeyFormat, colorSet.Key),
                 TextAlign = ContentAlignment.MiddleLeft,
                 Margin = new Padding(0, 3, 0, 2)
             };
@@ -113,13 +108,6 @@ namespace Valrizo.T4I.Labs.Colorizer
             row.Controls.Add(swatch);
             row.Controls.Add(label);
             return row;
-        }
-
-        private static string FormatKey(IColorSet colorSet)
-        {
-            // KeyFormat is optional; without it the key is shown as is.
-            var format = string.IsNullOrEmpty(colorSet.KeyFormat) ? "{0}" : colorSet.KeyFormat;
-            return string.Format(format, colorSet.Key);
         }
     }
 }
