@@ -234,9 +234,10 @@ namespace T4IHost
         private void ShowSettings()
         {
             var control = (Control)extension.ConfigCtrl;
-            using (var dialog = new Form { Text = extension.DisplayName, Name = "SettingsDialog", AutoSize = true })
+            using (var dialog = new Form { Text = extension.DisplayName, Name = "SettingsDialog" })
             {
                 var ok = new Button { Name = "btnOk", Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+                dialog.ClientSize = new System.Drawing.Size(control.Width, control.Height + ok.Height);
                 control.Dock = DockStyle.Fill;
                 dialog.Controls.Add(control);
                 dialog.Controls.Add(ok);
@@ -276,6 +277,8 @@ namespace T4IHost
             }
 
             output.WriteLine($"{document.DisplayName} ({document.DocumentType}) {document.FullFileName}");
+            var editing = ThisApplication.ActiveEditObject;
+            output.WriteLine($"  Editing: {(editing as PlanarSketch)?.Name ?? (editing as Document)?.DisplayName}");
             foreach (var property in document.PropertySets[DesignTracking])
             {
                 output.WriteLine($"  {property.Name}: {property.Value}");
