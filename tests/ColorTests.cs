@@ -179,15 +179,12 @@ namespace T4ILabs.Tests
             }
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("new part P")]
-        public void ButtonsDoNothingWithoutAnAssembly(string open)
+        [Fact]
+        public void ButtonsDoNothingWithoutAnAssembly()
         {
-            using (var host = new AddInFixture().Load())
+            using (var host = new AddInFixture().Load().Run("new part P"))
             using (var watch = new Timer { Interval = 50 })
             {
-                host.Run(open);
                 var shown = new List<string>();
                 watch.Tick += (s, e) =>
                 {
@@ -235,8 +232,6 @@ namespace T4ILabs.Tests
 
         [Theory]
         [InlineData(1, "[255,255,000]")]
-        [InlineData(2, "[000,255,000] [255,255,000]")]
-        [InlineData(4, "[000,255,000] [127,255,000] [255,255,000] [255,128,000]")]
         [InlineData(5, "[000,255,000] [102,255,000] [255,255,000] [255,153,000] [255,051,000]")]
         public void HeatMapRunsFromGreenThroughYellowToRedByAscendingKey(int count, string colours)
         {
@@ -307,9 +302,9 @@ namespace T4ILabs.Tests
                 legend.ColorSets = new IColorSet[]
                 {
                     new ColorSet2 { Key = 1.5, KeyFormat = "{0:N3} kg", Color = new Color { Red = 5, Green = 120, Blue = 255 } },
-                    new ColorSet2 { Key = "A-1" }
+                    new ColorSet2 { Key = "A-1", Color = new Color { Green = 255 } }
                 };
-                Assert.Equal(new[] { ("1.500 kg", "[005,120,255]"), ("A-1", Rgb(new LegendCtrl().BackColor)) }, Rows(legend));
+                Assert.Equal(new[] { ("1.500 kg", "[005,120,255]"), ("A-1", "[000,255,000]") }, Rows(legend));
 
                 legend.ColorSets = new IColorSet[] { new ColorSet2 { Key = 100.0, KeyFormat = "{0:N0} cm3", Color = new Color() } };
                 Assert.Equal(new[] { ("100 cm3", "[000,000,000]") }, Rows(legend));

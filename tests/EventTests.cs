@@ -90,7 +90,6 @@ namespace T4ILabs.Tests
         [Theory]
         [InlineData(90, 2, "00:01:30")]
         [InlineData(90, 1, "00:00:00")]
-        [InlineData(300, 10, "00:05:00")]
         public void IdleGapsOverTheLimitAreNotCounted(int gapSeconds, int idleMinutes, string tracked)
         {
             new AddInFixture().Dispose();

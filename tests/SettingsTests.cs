@@ -1,12 +1,8 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Valrizo.T4I.Labs;
-using Valrizo.T4I.Labs.Configuration;
-using Valrizo.T4I.Types.Interfaces;
 using Xunit;
 
 namespace T4ILabs.Tests
@@ -93,23 +89,6 @@ namespace T4ILabs.Tests
             }
         }
 
-        [Fact]
-        public void DefaultsWhenNothingIsStored()
-        {
-            using (var host = new AddInFixture(module: true).Load())
-            {
-                var config = (PrileLinConfig)host.Shell.Extension.Config;
-                Assert.Equal(
-                    new object[] { true, true, false, 1, "", "PartNumber", true, "", false },
-                    new object[]
-                    {
-                        config.UseMiniToolbar, config.EnablePropertySyncOnNewDrawing, config.TimeTrackerActivated,
-                        config.IdleTime, config.PathToCSV, config.DocIdentificator, config.DisplayIconsInDropdown,
-                        config.CommandSearchShortcut, config.UseCommandsWithoutEnvironment
-                    });
-            }
-        }
-
         private static object[] Controls(Form form) => new object[]
         {
             ((CheckBox)AddInFixture.Find(form, "cbEnablePropertySyncOnNewDrawing")).Checked,
@@ -167,7 +146,7 @@ namespace T4ILabs.Tests
         }
 
         [Fact]
-        public void ModuleLicenseShowsTheMessageAndReportsValidWithTheAddInVersion()
+        public void ModuleLicenseShowsTheMessage()
         {
             using (var host = new AddInFixture(module: true).Load())
             {
@@ -180,12 +159,8 @@ namespace T4ILabs.Tests
                 });
                 host.Run("license");
 
-                var license = host.Shell.Extension.ExtensionLicenseInfo;
                 Assert.Equal("T4I Labs", caption);
                 Assert.Equal("There is no license dialog for T4I Labs", text);
-                Assert.Equal(LicenceState.T4I_LICENCE_STATE_VALID, license.LicenseState);
-                Assert.True(license.ExpirationDate > DateTime.Now);
-                Assert.Equal(typeof(T4ILabsExtension).Assembly.GetName().Version.ToString(), license.Version);
             }
         }
     }

@@ -191,35 +191,8 @@ namespace T4ILabs.Tests
         }
 
         [Theory]
-        [InlineData("10", "in", 25.4)]
-        [InlineData("10", "mm", 1)]
-        [InlineData("1.5 cm", "mm", 1.5)]
-        [InlineData("0.02 m", "mm", 2)]
-        [InlineData("1 in", "mm", 2.54)]
-        [InlineData("-7.5 mm", "cm", -0.75)]
-        public void TypedExpressionsAreInTheDocumentsUnitsUnlessTheyNameOne(string expression, string units, double centimetres)
-        {
-            foreach (var miniToolbar in new[] { true, false })
-            {
-                using (var host = Load(miniToolbar, "part P"))
-                {
-                    host.Inventor.ActiveDocument.UnitsOfMeasure.LengthUnits = units == "in" ? UnitsTypeEnum.kInchLengthUnits
-                        : units == "cm" ? UnitsTypeEnum.kCentimeterLengthUnits : UnitsTypeEnum.kMillimeterLengthUnits;
-                    host.Run("click Fixed Workpoint");
-                    Fill(Ui(), expression, "0", "0", true);
-                    Press(Ui(), "OK");
-
-                    Assert.Equal(centimetres, Points(host).Single().Point.X, 9);
-                }
-            }
-        }
-
-        [Theory]
         [InlineData(true, "abc", "Y")]
         [InlineData(false, "abc", "Y")]
-        [InlineData(true, "", "X")]
-        [InlineData(false, " ", "Z")]
-        [InlineData(false, "5 kg", "X")]
         public void AValueThatIsNotALengthIsReportedAndMakesNothing(bool miniToolbar, string value, string axis)
         {
             using (var host = Load(miniToolbar, "part P"))

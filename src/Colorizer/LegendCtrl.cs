@@ -80,12 +80,8 @@ namespace Valrizo.T4I.Labs.Colorizer
                 BorderStyle = BorderStyle.FixedSingle,
                 Margin = new Padding(0, 2, 6, 2)
             };
-            // A set that has not been given a colour yet shows an empty swatch.
-            if (colorSet.Color != null)
-            {
-                swatch.BackColor = System.Drawing.Color.FromArgb(
-                    colorSet.Color.Red, colorSet.Color.Green, colorSet.Color.Blue);
-            }
+            swatch.BackColor = System.Drawing.Color.FromArgb(
+                colorSet.Color.Red, colorSet.Color.Green, colorSet.Color.Blue);
 
             var label = new Label
             {

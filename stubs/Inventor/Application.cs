@@ -36,7 +36,7 @@ namespace Inventor
         public TransientGeometry TransientGeometry { get; } = new TransientGeometry();
         public TransientObjects TransientObjects { get; } = new TransientObjects();
         public SoftwareVersion SoftwareVersion { get; } = new SoftwareVersion();
-        public string UserName { get; set; } = System.Environment.UserName;
+        public string UserName { get; } = System.Environment.UserName;
         public int MainFrameHWND { get; set; }
 
         public Document ActiveDocument { get; private set; }
@@ -151,8 +151,6 @@ namespace Inventor
     {
         private readonly List<object> items = new List<object>();
 
-        public int Count => items.Count;
-
         public void Add(object item) => items.Add(item);
 
         public IEnumerator GetEnumerator() => items.GetEnumerator();
@@ -168,7 +166,6 @@ namespace Inventor
 
     public enum DocumentTypeEnum
     {
-        kUnknownDocumentObject,
         kPartDocumentObject,
         kAssemblyDocumentObject,
         kDrawingDocumentObject
@@ -177,15 +174,12 @@ namespace Inventor
     public enum EventTimingEnum
     {
         kBefore,
-        kAfter,
-        kAbort
+        kAfter
     }
 
     public enum HandlingCodeEnum
     {
-        kEventNotHandled,
-        kEventHandled,
-        kEventCanceled
+        kEventHandled
     }
 
     public enum CommandTypesEnum
@@ -194,7 +188,6 @@ namespace Inventor
         kQueryOnlyCmdType,
         kFilePropertyEditCmdType,
         kUpdateWithReferencesCmdType,
-        kScreenPreviewCmdType,
         kViewingCmdType,
         kNonShapeEditCmdType,
         kFileOperationsCmdType,
@@ -203,8 +196,7 @@ namespace Inventor
 
     public enum SelectionFilterEnum
     {
-        kWorkPointFilter,
-        kDrawingViewFilter
+        kWorkPointFilter
     }
 
     public enum InferredTypeEnum
@@ -214,8 +206,6 @@ namespace Inventor
 
     public enum AppearanceSourceTypeEnum
     {
-        kPartAppearance,
-        kOverrideAppearance,
         kClearAllAppearancesSourceType
     }
 

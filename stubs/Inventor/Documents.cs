@@ -356,8 +356,6 @@ namespace Inventor
             this.parent = parent;
         }
 
-        public int Count => occurrences.Count;
-
         /// <summary>Places the model as a new occurrence, named "NAME:n".</summary>
         public ComponentOccurrence Add(Document model)
         {
@@ -428,9 +426,6 @@ namespace Inventor
 
         public AppearanceSourceTypeEnum AppearanceSourceType
         {
-            get => appearance == null
-                ? AppearanceSourceTypeEnum.kPartAppearance
-                : AppearanceSourceTypeEnum.kOverrideAppearance;
             set
             {
                 if (value == AppearanceSourceTypeEnum.kClearAllAppearancesSourceType)
@@ -450,8 +445,6 @@ namespace Inventor
         {
             this.document = document;
         }
-
-        public int Count => assets.Count;
 
         /// <summary>1-based.</summary>
         public Asset this[int index] => assets[index - 1];
@@ -483,7 +476,6 @@ namespace Inventor
 
         public AssemblyDocument Document { get; }
         public string Name { get; }
-        public string DisplayName => Name;
 
         /// <summary>Only the generic diffuse colour exists here; another name throws.</summary>
         public AssetValue this[string name] =>
@@ -584,8 +576,6 @@ namespace Inventor
         {
             this.parent = parent;
         }
-
-        public int Count => points.Count;
 
         public WorkPoint AddFixed(Point point)
         {
@@ -715,8 +705,6 @@ namespace Inventor
         public ComponentDefinition Parent { get; }
 
         public void Edit() => Parent.Document.Application.SetEditObject(this);
-
-        public void ExitEdit() => Parent.Document.Application.SetEditObject(Parent.Document);
     }
 
     /// <summary>
@@ -757,19 +745,6 @@ namespace Inventor
             var units = match.Groups[2].Value.Length > 0 ? Abbreviations[match.Groups[2].Value] : unitsType;
             return ConvertUnits(double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture), units,
                 UnitsTypeEnum.kDatabaseLengthUnits);
-        }
-
-        public bool IsExpressionValid(string expression, UnitsTypeEnum unitsType)
-        {
-            try
-            {
-                GetValueFromExpression(expression, unitsType);
-                return true;
-            }
-            catch (ArgumentException)
-            {
-                return false;
-            }
         }
 
         /// <summary>A database-unit value as an expression in the document's length units.</summary>

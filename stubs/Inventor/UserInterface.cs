@@ -41,7 +41,7 @@ namespace Inventor
     public class ThemeManager
     {
         /// <summary>The theme in use; the host may switch it (e.g. to "DarkTheme").</summary>
-        public Theme ActiveTheme { get; set; } = new Theme("LightTheme");
+        public Theme ActiveTheme { get; } = new Theme("LightTheme");
     }
 
     public class Theme
@@ -399,8 +399,6 @@ namespace Inventor
             this.application = application;
         }
 
-        public int Count => windows.Count;
-
         /// <summary>Throws ArgumentException for an unknown internal name.</summary>
         public DockableWindow this[string internalName] =>
             windows.FirstOrDefault(w => w.InternalName == internalName)
@@ -540,8 +538,6 @@ namespace Inventor
             tabModel.RibbonPanels.Add("Work Features", "id_PanelA_ModelWorkFeatures", null);
         }
 
-        public int Count => ribbons.Count;
-
         /// <summary>"ZeroDoc", "Part", "Assembly" or "Drawing"; throws ArgumentException for others.</summary>
         public Ribbon this[string internalName] =>
             ribbons.FirstOrDefault(r => r.InternalName == internalName)
@@ -594,8 +590,6 @@ namespace Inventor
         {
         }
 
-        public int Count => tabs.Count;
-
         /// <summary>Throws ArgumentException for an unknown internal name.</summary>
         public RibbonTab this[string internalName] =>
             tabs.FirstOrDefault(t => t.InternalName == internalName)
@@ -645,8 +639,6 @@ namespace Inventor
         {
         }
 
-        public int Count => panels.Count;
-
         /// <summary>Throws ArgumentException for an unknown internal name.</summary>
         public RibbonPanel this[string internalName] =>
             panels.FirstOrDefault(p => p.InternalName == internalName)
@@ -695,8 +687,6 @@ namespace Inventor
         internal CommandControls()
         {
         }
-
-        public int Count => controls.Count;
 
         public CommandControl AddButton(ButtonDefinition buttonDefinition, bool useLargeIcon = false, bool showText = false)
         {
@@ -915,11 +905,7 @@ namespace Inventor
             this.textBox = textBox;
         }
 
-        public string Expression
-        {
-            get => textBox.Text;
-            set => textBox.Text = value ?? "";
-        }
+        public string Expression => textBox.Text;
     }
 
     public class MiniToolbarCheckBox
@@ -931,11 +917,7 @@ namespace Inventor
             this.checkBox = checkBox;
         }
 
-        public bool Checked
-        {
-            get => checkBox.Checked;
-            set => checkBox.Checked = value;
-        }
+        public bool Checked => checkBox.Checked;
     }
 
     public class MiniToolbarLabel
@@ -949,7 +931,6 @@ namespace Inventor
 
         public string DisplayName
         {
-            get => label.Text;
             set => label.Text = value ?? "";
         }
     }

@@ -98,11 +98,8 @@ namespace Valrizo.ArkDev.InventorCommon.CommandBase
     {
         public CommandIcon(Bitmap icon)
         {
-            Icon = icon;
             Picture = new PictureDisp(icon);
         }
-
-        public Bitmap Icon { get; }
 
         public stdole.IPictureDisp Picture { get; }
     }
@@ -150,8 +147,8 @@ namespace Valrizo.ArkDev.InventorCommon.InventorUI
 {
     /// <summary>
     /// A message box owned by the host's main window: a modal form "PromptBox" (Text = caption) with the
-    /// text and one button per answer ("btnOK", "btnCancel", "btnYes", "btnNo", "btnAbort", "btnRetry",
-    /// "btnIgnore"). Closing it otherwise answers Cancel.
+    /// text and one button per answer ("btnYes", "btnNo", "btnCancel"), the first the default. Closing it
+    /// otherwise answers Cancel.
     /// </summary>
     public static class PromptBox
     {
@@ -180,17 +177,18 @@ namespace Valrizo.ArkDev.InventorCommon.InventorUI
                     Dock = DockStyle.Fill
                 };
                 var message = new FlowLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false };
-                var image = IconOf(icon);
-                if (image != null)
+                if (icon == MessageBoxIcon.Question)
                 {
-                    message.Controls.Add(new PictureBox { Name = "picIcon", Image = image.ToBitmap(), SizeMode = PictureBoxSizeMode.AutoSize });
+                    message.Controls.Add(new PictureBox { Image = SystemIcons.Question.ToBitmap(), SizeMode = PictureBoxSizeMode.AutoSize });
                 }
 
-                message.Controls.Add(new Label { Name = "lblText", Text = text ?? "", AutoSize = true, MaximumSize = new Size(400, 0) });
+                message.Controls.Add(new Label { Text = text ?? "", AutoSize = true, MaximumSize = new Size(400, 0) });
                 layout.Controls.Add(message);
 
                 var buttonRow = new FlowLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false };
-                var answers = AnswersOf(buttons);
+                var answers = buttons == MessageBoxButtons.YesNoCancel
+                    ? new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel }
+                    : new[] { DialogResult.Yes, DialogResult.No };
                 var answerButtons = new Button[answers.Length];
                 for (var i = 0; i < answers.Length; i++)
                 {
@@ -205,9 +203,7 @@ namespace Valrizo.ArkDev.InventorCommon.InventorUI
                 layout.Controls.Add(buttonRow);
                 form.Controls.Add(layout);
 
-                var defaultIndex = defaultButton == MessageBoxDefaultButton.Button3 ? 2
-                    : defaultButton == MessageBoxDefaultButton.Button2 ? 1 : 0;
-                var accept = answerButtons[Math.Min(defaultIndex, answerButtons.Length - 1)];
+                var accept = answerButtons[0];
                 form.AcceptButton = accept;
                 form.ActiveControl = accept;
 
@@ -224,42 +220,6 @@ namespace Valrizo.ArkDev.InventorCommon.InventorUI
             }
 
             return Control.FromHandle(new IntPtr(app.MainFrameHWND))?.FindForm();
-        }
-
-        private static DialogResult[] AnswersOf(MessageBoxButtons buttons)
-        {
-            switch (buttons)
-            {
-                case MessageBoxButtons.OKCancel:
-                    return new[] { DialogResult.OK, DialogResult.Cancel };
-                case MessageBoxButtons.AbortRetryIgnore:
-                    return new[] { DialogResult.Abort, DialogResult.Retry, DialogResult.Ignore };
-                case MessageBoxButtons.YesNoCancel:
-                    return new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel };
-                case MessageBoxButtons.YesNo:
-                    return new[] { DialogResult.Yes, DialogResult.No };
-                case MessageBoxButtons.RetryCancel:
-                    return new[] { DialogResult.Retry, DialogResult.Cancel };
-                default:
-                    return new[] { DialogResult.OK };
-            }
-        }
-
-        private static System.Drawing.Icon IconOf(MessageBoxIcon icon)
-        {
-            switch (icon)
-            {
-                case MessageBoxIcon.Question:
-                    return SystemIcons.Question;
-                case MessageBoxIcon.Warning:
-                    return SystemIcons.Warning;
-                case MessageBoxIcon.Error:
-                    return SystemIcons.Error;
-                case MessageBoxIcon.Information:
-                    return SystemIcons.Information;
-                default:
-                    return null;
-            }
         }
     }
 }

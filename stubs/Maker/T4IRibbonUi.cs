@@ -16,26 +16,14 @@ namespace Valrizo.T4I.Types.Impl
         private readonly List<RibbonPanel> createdPanels = new List<RibbonPanel>();
         private readonly List<RibbonTab> createdTabs = new List<RibbonTab>();
 
-        /// <summary>
-        /// The tab and panel names name the helper's own place for extension buttons; nothing is put
-        /// on the ribbon until tabs, panels and buttons are asked for.
-        /// </summary>
+        /// <summary>Nothing is put on the ribbon until tabs, panels and buttons are asked for.</summary>
         public T4IRibbonUi(Inventor.Application app, string clientId, string tabName, string tabInternalName,
             string panelName, string panelInternalName)
         {
             this.app = app;
             this.clientId = clientId;
-            TabName = tabName;
-            TabInternalName = tabInternalName;
-            PanelName = panelName;
-            PanelInternalName = panelInternalName;
             Ribbons = new T4IRibbons(app.UserInterfaceManager.Ribbons);
         }
-
-        public string TabName { get; }
-        public string TabInternalName { get; }
-        public string PanelName { get; }
-        public string PanelInternalName { get; }
 
         public T4IRibbons Ribbons { get; }
 
