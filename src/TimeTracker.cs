@@ -325,6 +325,9 @@ namespace Valrizo.T4I.Labs
             bool isNewFile = !File.Exists(filePath);
 
             
+            // A field holding a comma or a quote is quoted, its quotes doubled.
+            string Field(string value) => value?.IndexOfAny(new[] { ',', '"' }) >= 0 ? "\"" + value.Replace("\"", "\"\"") + "\"" : value;
+
             using (StreamWriter file = new StreamWriter(filePath, true))
             {
                 // Write header only if the file was just created
@@ -334,9 +337,9 @@ namespace Valrizo.T4I.Labs
                 }
 
                 file.WriteLine(
-                    $"{report.DocIdentificator}," +
-                    $"{report.DocType}," +
-                    $"{report.UserName}," +
+                    $"{Field(report.DocIdentificator)}," +
+                    $"{Field(report.DocType)}," +
+                    $"{Field(report.UserName)}," +
                     $"{report.RecordCompleted:dd-MM-yyyy HH:mm}," +
                     $"{InvAddIn.DateComparer.FormatTimeSpan(report.ExpendedTime)}");
             }

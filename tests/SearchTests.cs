@@ -93,6 +93,27 @@ namespace T4ILabs.Tests
         }
 
         [Fact]
+        public void ThePinButtonShowsWhileTheCommandHasACurrentEnvironmentAndTellsTheView()
+        {
+            using (var host = new AddInFixture(module: true).Load())
+            {
+                // The first command of the part environment: the rest are not reached, as no WPF image can be made here.
+                var workPoint = ((Valrizo.T4I.Labs.CommandSearch.CommandSearchVM)SearchVm(host))
+                    .EnvironmentCollectionsDictionary["PMxPartEnvironment"].First();
+                var changes = new List<string>();
+                workPoint.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
+                string Pin() => typeof(Valrizo.T4I.Labs.CommandSearch.CmdItem).GetProperty("PinBtnVisibility").GetValue(workPoint).ToString();
+
+                host.Run("new part P");
+                Errors(host, "click Search a command");
+                Assert.Equal("Visible", Pin());
+                workPoint.CurrentEnvironment = null;
+                Assert.Equal("Collapsed", Pin());
+                Assert.Equal(2, changes.Count(name => name == "PinBtnVisibility"));
+            }
+        }
+
+        [Fact]
         public void FirstStartCachesTheHostsCommandsByTheirRibbonPlaces()
         {
             using (var host = new AddInFixture())

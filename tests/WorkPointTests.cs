@@ -169,15 +169,30 @@ namespace T4ILabs.Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void RunningTheCommandWhileItsUiIsOpenStartsOver(bool miniToolbar)
+        [InlineData(true, false)]
+        [InlineData(false, false)]
+        [InlineData(true, true)]
+        [InlineData(false, true)]
+        public void RunningTheCommandWhileItsUiIsOpenStartsOver(bool miniToolbar, bool edit)
         {
             using (var host = Load(miniToolbar, "part P"))
             {
-                host.Run("click Fixed Workpoint");
+                var point = edit ? AddPoint(host, 0, 0, 0) : null;
+                void Start()
+                {
+                    if (edit)
+                    {
+                        Edit(host, point.Name, miniToolbar ? "btnYes" : "btnNo");
+                    }
+                    else
+                    {
+                        host.Run("click Fixed Workpoint");
+                    }
+                }
+
+                Start();
                 var first = Ui();
-                host.Run("click Fixed Workpoint");
+                Start();
                 var second = Uis().Single(f => f != first);
 
                 // The first UI is no longer the command's: closing it leaves the new one working.
@@ -254,8 +269,11 @@ namespace T4ILabs.Tests
 
                 var ui = Ui();
                 Assert.Equal(new[] { "40 mm", "20 mm", "5 mm" }, new[] { "X", "Y", "Z" }.Select(a => Box(ui, a).Text));
+                Box(ui, "X").Text = "30 mm";
                 Press(ui, "OK");
-                AssertAt(point, 4, 2, 0.5);
+                AssertAt(point, 3, 2, 0.5);
+                var offset = ((MateConstraint)point.Dependents[0]).Offset;
+                Assert.Equal(new object[] { 3.0, "30 mm" }, new object[] { offset.Value, offset.Expression });
             }
         }
 

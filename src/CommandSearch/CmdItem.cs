@@ -63,11 +63,8 @@ namespace Valrizo.T4I.Labs.CommandSearch
             set
             {
                 // The incoming value only triggers a recalculation; the stored value comes from
-                // Environments and currentEnvironment, and no change notification is raised.
-                if (value == pinBtnVisibility)
-                {
-                    return;
-                }
+                // Environments and currentEnvironment, and a change is notified.
+                var previous = pinBtnVisibility;
 
                 if (Environments.Count == 0)
                 {
@@ -81,6 +78,11 @@ namespace Valrizo.T4I.Labs.CommandSearch
                 else
                 {
                     pinBtnVisibility = System.Windows.Visibility.Collapsed;
+                }
+
+                if (pinBtnVisibility != previous)
+                {
+                    OnPropertyChanged(nameof(PinBtnVisibility));
                 }
             }
         }

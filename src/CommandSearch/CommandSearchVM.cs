@@ -947,7 +947,10 @@ namespace Valrizo.T4I.Labs.CommandSearch
 
             if (standardIconIpicture != null)
             {
-                cmdItem.CmdIcon = ConvertersProvider.ConvertBitmapToImageSource(ConvertersProvider.ConvertIPictureDispToBitmap(standardIconIpicture));
+                using (var bitmap = ConvertersProvider.ConvertIPictureDispToBitmap(standardIconIpicture))
+                {
+                    cmdItem.CmdIcon = ConvertersProvider.ConvertBitmapToImageSource(bitmap);
+                }
             }
             else
             {
@@ -1067,7 +1070,12 @@ namespace Valrizo.T4I.Labs.CommandSearch
         /// <returns></returns>
         public static Bitmap ConvertIPictureDispToBitmap(stdole.IPictureDisp picture)
         {
-            // The Handle of the IPictureDisp is treated as an icon handle.
+            // The Handle of the IPictureDisp is a bitmap handle for a bitmap picture (type 1), else an icon handle.
+            if (picture.Type == 1)
+            {
+                return System.Drawing.Image.FromHbitmap(new IntPtr(picture.Handle));
+            }
+
             return System.Drawing.Icon.FromHandle(new IntPtr(picture.Handle)).ToBitmap();
         }
     }

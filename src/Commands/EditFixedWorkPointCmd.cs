@@ -34,6 +34,12 @@ namespace Valrizo.T4I.Labs.Commands
         /// <param name="Context"></param>
         protected override void ExecuteCommand(NameValueMap Context)
         {
+            // workpoint ui open
+            if (createFixedWorkPointUi != null)
+            {
+                CreateFixedWorkPointUi_OnClose(this, null);
+            }
+
             // Returns null when the pick is cancelled; the "as" cast also yields null for any
             // other type, and both end the command.
             var pickedWorkPoint = ThisApplication.CommandManager.Pick(SelectionFilterEnum.kWorkPointFilter, "Select work point");
@@ -171,7 +177,10 @@ namespace Valrizo.T4I.Labs.Commands
 
         private void CreateFixedWorkPointUi_OnCreateWorkpoint(object sender, OnCreateWorkpointHandlerArgs args)
         {
-            // Only the point is moved; the stored mate constraints are not changed here.
+            // The mates to the origin planes drive the point, so their offsets take the new values.
+            if (xConstraint != null) xConstraint.Offset.Value = args.X;
+            if (yConstraint != null) yConstraint.Offset.Value = args.Y;
+            if (zConstraint != null) zConstraint.Offset.Value = args.Z;
             var p = workPoint.Point;
             p.X = args.X;
             p.Y = args.Y;

@@ -23,7 +23,10 @@ namespace Valrizo.T4I.Labs.Commands
         {
             // Shown modally over the main window, so the CAD window is blocked until the form
             // closes.
-            new ArkDev.MfgCommon.Configuration.ConfigForm(config).ShowDialog(InventorMainWindow);
+            using (var form = new ArkDev.MfgCommon.Configuration.ConfigForm(config))
+            {
+                form.ShowDialog(InventorMainWindow);
+            }
         }
     }
 }

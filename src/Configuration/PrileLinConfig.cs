@@ -64,9 +64,7 @@ namespace Valrizo.T4I.Labs.Configuration
         [Description("Set time user can stay inactive while measuring")]
         public int IdleTime
         {
-            // The fallback here is 1 while DefaultValue says 4, so an unset value reads as 1 but
-            // the grid treats 4 as the default.
-            get => GetSetting(nameof(IdleTime), 1);
+            get => GetSetting(nameof(IdleTime), 4);
             set => SetSetting(nameof(IdleTime), value);
         }
 

@@ -642,7 +642,7 @@ namespace Inventor
             {
                 EntityOne = entityOne,
                 EntityTwo = entityTwo,
-                Offset = new Parameter { Value = offset, Expression = units.GetStringFromValue(offset) }
+                Offset = new Parameter { Units = units, Value = offset }
             };
             Parent.Document.Change(CommandTypesEnum.kShapeEditCmdType, () =>
             {
@@ -667,8 +667,21 @@ namespace Inventor
 
     public class Parameter
     {
-        public string Expression { get; internal set; }
-        public double Value { get; internal set; }
+        internal UnitsOfMeasure Units;
+        private double value;
+
+        public string Expression { get; private set; }
+
+        /// <summary>In database units; setting it writes the expression in the document's units.</summary>
+        public double Value
+        {
+            get => value;
+            set
+            {
+                this.value = value;
+                Expression = Units.GetStringFromValue(value);
+            }
+        }
     }
 
     public class PlanarSketches : IEnumerable<PlanarSketch>
