@@ -174,13 +174,13 @@ namespace Valrizo.T4I.Labs
         private void ApplicationEvents_OnDocumentChange(_Document DocumentObject, EventTimingEnum BeforeOrAfter, CommandTypesEnum ReasonsForChange, NameValueMap Context, out HandlingCodeEnum HandlingCode)
         {
             HandlingCode = Inventor.HandlingCodeEnum.kEventHandled;
-            // Only these command types count as user activity; any other reason leaves the timing
-            // untouched.
-            if (ReasonsForChange != Inventor.CommandTypesEnum.kEditMaskCmdType &&
-                ReasonsForChange != Inventor.CommandTypesEnum.kViewingCmdType &&
-                ReasonsForChange != Inventor.CommandTypesEnum.kNonShapeEditCmdType &&
-                ReasonsForChange != Inventor.CommandTypesEnum.kShapeEditCmdType &&
-                ReasonsForChange != Inventor.CommandTypesEnum.kUpdateWithReferencesCmdType)
+            // Only these command types count as user activity, alone or combined with others; any
+            // other reason leaves the timing untouched.
+            if (!ReasonsForChange.HasFlag(Inventor.CommandTypesEnum.kEditMaskCmdType) &&
+                !ReasonsForChange.HasFlag(Inventor.CommandTypesEnum.kViewingCmdType) &&
+                !ReasonsForChange.HasFlag(Inventor.CommandTypesEnum.kNonShapeEditCmdType) &&
+                !ReasonsForChange.HasFlag(Inventor.CommandTypesEnum.kShapeEditCmdType) &&
+                !ReasonsForChange.HasFlag(Inventor.CommandTypesEnum.kUpdateWithReferencesCmdType))
                 return;
 
             if (BeforeOrAfter != Inventor.EventTimingEnum.kAfter) return;

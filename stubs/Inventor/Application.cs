@@ -182,16 +182,18 @@ namespace Inventor
         kEventHandled
     }
 
+    // Bit flags: a change can report several command types combined.
+    [Flags]
     public enum CommandTypesEnum
     {
-        kShapeEditCmdType,
-        kQueryOnlyCmdType,
-        kFilePropertyEditCmdType,
-        kUpdateWithReferencesCmdType,
-        kViewingCmdType,
-        kNonShapeEditCmdType,
-        kFileOperationsCmdType,
-        kEditMaskCmdType
+        kShapeEditCmdType = 1,
+        kQueryOnlyCmdType = 2,
+        kFileOperationsCmdType = 4,
+        kFilePropertyEditCmdType = 8,
+        kUpdateWithReferencesCmdType = 16,
+        kNonShapeEditCmdType = 32,
+        kViewingCmdType = 256,
+        kEditMaskCmdType = kShapeEditCmdType | kFilePropertyEditCmdType | kUpdateWithReferencesCmdType | kNonShapeEditCmdType
     }
 
     public enum SelectionFilterEnum
