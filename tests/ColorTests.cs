@@ -228,7 +228,7 @@ namespace T4ILabs.Tests
         }
 
         private static IColorSet[] Sets(AddInFixture host, params double[] keys) =>
-            keys.Select(k => (IColorSet)new ColorSet2 { Key = k, Occurrences = Occurrences(host).Take(1).ToList() }).ToArray();
+            keys.Select(k => (IColorSet)new ColorSet { Key = k, Occurrences = Occurrences(host).Take(1).ToList() }).ToArray();
 
         [Theory]
         [InlineData(1, "[255,255,000]")]
@@ -267,8 +267,8 @@ namespace T4ILabs.Tests
                 var colour = new Color { Red = 5, Green = 120, Blue = 255, Opacity = 1 };
                 IColorSet[] Sets() => new IColorSet[]
                 {
-                    new ColorSet2 { Key = 1, Occurrences = occurrences.Take(2).ToList(), Color = colour },
-                    new ColorSet2 { Key = 2, Occurrences = occurrences.Skip(3).ToList(), Color = colour }
+                    new ColorSet { Key = 1, Occurrences = occurrences.Take(2).ToList(), Color = colour },
+                    new ColorSet { Key = 2, Occurrences = occurrences.Skip(3).ToList(), Color = colour }
                 };
 
                 new AppearanceOccurrenceColorizer().Apply(Sets());
@@ -288,7 +288,7 @@ namespace T4ILabs.Tests
                 host.Assembly.CreateHighlightSet().Color = new Color();
 
                 new HighlightSetOccurrenceColorizer().Apply(new[]
-                    { new ColorSet2 { Key = 1, Occurrences = Occurrences(host).Take(1).ToList(), Color = new Color { Red = 9 } } });
+                    { new ColorSet { Key = 1, Occurrences = Occurrences(host).Take(1).ToList(), Color = new Color { Red = 9 } } });
 
                 Assert.Equal(new[] { "[009,000,000]" }, host.Assembly.HighlightSets.Select(s => Rgb(s.Color)));
             }
@@ -301,12 +301,12 @@ namespace T4ILabs.Tests
             {
                 legend.ColorSets = new IColorSet[]
                 {
-                    new ColorSet2 { Key = 1.5, KeyFormat = "{0:N3} kg", Color = new Color { Red = 5, Green = 120, Blue = 255 } },
-                    new ColorSet2 { Key = "A-1", Color = new Color { Green = 255 } }
+                    new ColorSet { Key = 1.5, KeyFormat = "{0:N3} kg", Color = new Color { Red = 5, Green = 120, Blue = 255 } },
+                    new ColorSet { Key = "A-1", Color = new Color { Green = 255 } }
                 };
                 Assert.Equal(new[] { ("1.500 kg", "[005,120,255]"), ("A-1", "[000,255,000]") }, Rows(legend));
 
-                legend.ColorSets = new IColorSet[] { new ColorSet2 { Key = 100.0, KeyFormat = "{0:N0} cm3", Color = new Color() } };
+                legend.ColorSets = new IColorSet[] { new ColorSet { Key = 100.0, KeyFormat = "{0:N0} cm3", Color = new Color() } };
                 Assert.Equal(new[] { ("100 cm3", "[000,000,000]") }, Rows(legend));
             }
         }

@@ -52,7 +52,7 @@ namespace Valrizo.T4I.Labs.Colorizer
             {
                 // Sets follow the order of dictionary insertion, not mass order; the key is shown
                 // with three decimals, for example 1.5 as "1.500 kg".
-                result.Add(new ColorSet2() { Key = entry.Key, Occurrences = entry.Value, KeyFormat = "{0:N3} kg" });
+                result.Add(new ColorSet() { Key = entry.Key, Occurrences = entry.Value, KeyFormat = "{0:N3} kg" });
             }
 
             return result;

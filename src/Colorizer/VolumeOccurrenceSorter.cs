@@ -49,7 +49,7 @@ namespace Valrizo.T4I.Labs.Colorizer
             var result = new List<IColorSet>();
 			foreach(var kvp in colorSets)
 			{
-				result.Add(new ColorSet2()
+				result.Add(new ColorSet()
 				{
 					Key = kvp.Key,
 					Occurrences = kvp.Value,

@@ -3,7 +3,7 @@ using Inventor;
 
 namespace Valrizo.T4I.Labs.Colorizer
 {
-    internal class ColorSet2 : IColorSet
+    internal class ColorSet : IColorSet
     {
         /// <summary>
         /// Composite format string applied to Key when the key is shown; the default shows the key
