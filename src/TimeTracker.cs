@@ -262,7 +262,7 @@ namespace Valrizo.T4I.Labs
         {
             // The part number is taken when present; an empty part number falls back to the
             // display name.
-            string partNumber = doc.PropertySets["{32853F0F-3444-11D1-9E93-0060B03C1CA6}"]["Part Number"].Value.ToString();
+            string partNumber = doc.PropertySets[Colorizer.PropertySetsWrapper.DesignTrackingProperties]["Part Number"].Value.ToString();
             if (String.IsNullOrEmpty(partNumber)) DocIdentificator = docName;
             else DocIdentificator = partNumber;
         }

@@ -29,7 +29,7 @@ namespace Valrizo.T4I.Labs.Colorizer
 			catch
 			{
 				dwLegend = inventor.UserInterfaceManager.DockableWindows.Add(
-					"{93d490e0-9729-40e3-a6a2-7198055f7154}", dwLegendName, "Color legend");
+					T4ILabsExtension.ClientId, dwLegendName, "Color legend");
                 // The control is attached only when the window is created; later calls just
                 // replace its data.
                 dwLegend.AddChild(legendCtrl.Handle);
