@@ -304,14 +304,13 @@ namespace Valrizo.T4I.Labs
         /// </summary>
         private void CreateCommandButtons(T4IRibbonUi ribbonUi)
         {
-            var icon16x16 = new CommandIcon(Resources.T4I_Labs);
-            var icon = new CommandIcon(Resources.HxCreateWorkPoint);
-            ribbonUi.CreateCommandButton(createFixedWorkPointCmd, "Fixed Workpoint", icon, "Create fixed workpoint",
+            var createWorkPointIcon = new CommandIcon(Resources.HxCreateWorkPoint);
+            ribbonUi.CreateCommandButton(createFixedWorkPointCmd, "Fixed Workpoint", createWorkPointIcon, "Create fixed workpoint",
                 "Create fixed workpoint", CommandTypesEnum.kEditMaskCmdType);
-            var icon1 = new CommandIcon(Resources.HxEditWorkPoint);
+            var editWorkPointIcon = new CommandIcon(Resources.HxEditWorkPoint);
 
 
-            ribbonUi.CreateCommandButton(editFixedWorkPointCmd, "Edit Workpoint", icon1, "Edit fixed workpoint",
+            ribbonUi.CreateCommandButton(editFixedWorkPointCmd, "Edit Workpoint", editWorkPointIcon, "Edit fixed workpoint",
                 "Edit fixed workpoint", CommandTypesEnum.kEditMaskCmdType);
             ribbonUi.CreateCommandButton(editSettingsCmd, "Edit Settings", Resources.EditSettingsCmd_Ico_Light,
                 Resources.EditSettingsCmd_Ico_Dark, "Edit settings of T4I Labs", "Edit settings of T4I Labs",
@@ -393,48 +392,48 @@ namespace Valrizo.T4I.Labs
             var tabPrt = ribbonUi.CreateRibbonTab(ribbonUi.Ribbons.PartRibbon, tabName, guidTabPrt);
             var tabDrw = ribbonUi.CreateRibbonTab(ribbonUi.Ribbons.DrawingRibbon, tabName, guidTabDrw);
 
-            var component = ribbonUi.CreateRibbonPanel(tab, panelName, guidWorkpointAsm);
-            var componentPrt = ribbonUi.CreateRibbonPanel(tabPrt, panelName, guidWorkpointPrt);
-            var componentDrw = ribbonUi.CreateRibbonPanel(tabDrw, panelName, guidWorkpointDrw);
+            var panelAsm = ribbonUi.CreateRibbonPanel(tab, panelName, guidWorkpointAsm);
+            var panelPrt = ribbonUi.CreateRibbonPanel(tabPrt, panelName, guidWorkpointPrt);
+            var panelDrw = ribbonUi.CreateRibbonPanel(tabDrw, panelName, guidWorkpointDrw);
 
             var tabModel = ribbonUi.Ribbons.Part.TabModel;
             // Adds the work point buttons to Inventor's own work features panel on the part Model
             // tab as well.
-            var panel = tabModel.RibbonPanels["id_PanelA_ModelWorkFeatures"];
+            var workFeaturesPanel = tabModel.RibbonPanels["id_PanelA_ModelWorkFeatures"];
 
-            component.CommandControls.AddButton(createFixedWorkPointCmd.ButtonDefinition, true, true);
-            component.CommandControls.AddButton(editFixedWorkPointCmd.ButtonDefinition, true, true);
-            component.CommandControls.AddSeparator();
-            component.CommandControls.AddButton(componentsRandomColorCmd.ButtonDefinition);
-            component.CommandControls.AddButton(componentsRandomColorByMaterialCmd.ButtonDefinition);
-            component.CommandControls.AddButton(componentsHeatmapColorByMassCmd.ButtonDefinition);
+            panelAsm.CommandControls.AddButton(createFixedWorkPointCmd.ButtonDefinition, true, true);
+            panelAsm.CommandControls.AddButton(editFixedWorkPointCmd.ButtonDefinition, true, true);
+            panelAsm.CommandControls.AddSeparator();
+            panelAsm.CommandControls.AddButton(componentsRandomColorCmd.ButtonDefinition);
+            panelAsm.CommandControls.AddButton(componentsRandomColorByMaterialCmd.ButtonDefinition);
+            panelAsm.CommandControls.AddButton(componentsHeatmapColorByMassCmd.ButtonDefinition);
 
             // The two trailing true arguments are passed for the larger buttons; the three
             // colouring buttons above use the defaults.
-            component.CommandControls.AddButton(colorizerTestCmd.ButtonDefinition, true, true);
-            component.CommandControls.AddButton(cleanupAppearancesCmd.ButtonDefinition, true, true);
-            component.CommandControls.AddSeparator();
-            component.CommandControls.AddButton(commandSearchCmd.ButtonDefinition, true, true);
-            component.CommandControls.AddSeparator();
-            component.CommandControls.AddButton(editSettingsCmd.ButtonDefinition, true, true);
-            component.CommandControls.AddButton(sendFeedbackCmd.ButtonDefinition, true, true);
+            panelAsm.CommandControls.AddButton(colorizerTestCmd.ButtonDefinition, true, true);
+            panelAsm.CommandControls.AddButton(cleanupAppearancesCmd.ButtonDefinition, true, true);
+            panelAsm.CommandControls.AddSeparator();
+            panelAsm.CommandControls.AddButton(commandSearchCmd.ButtonDefinition, true, true);
+            panelAsm.CommandControls.AddSeparator();
+            panelAsm.CommandControls.AddButton(editSettingsCmd.ButtonDefinition, true, true);
+            panelAsm.CommandControls.AddButton(sendFeedbackCmd.ButtonDefinition, true, true);
 
-            componentPrt.CommandControls.AddButton(createFixedWorkPointCmd.ButtonDefinition, true, true);
-            componentPrt.CommandControls.AddButton(editFixedWorkPointCmd.ButtonDefinition, true, true);
-            componentPrt.CommandControls.AddSeparator();
-            componentPrt.CommandControls.AddButton(commandSearchCmd.ButtonDefinition, true, true);
-            componentPrt.CommandControls.AddSeparator();
-            componentPrt.CommandControls.AddButton(editSettingsCmd.ButtonDefinition, true, true);
-            componentPrt.CommandControls.AddButton(sendFeedbackCmd.ButtonDefinition, true, true);
+            panelPrt.CommandControls.AddButton(createFixedWorkPointCmd.ButtonDefinition, true, true);
+            panelPrt.CommandControls.AddButton(editFixedWorkPointCmd.ButtonDefinition, true, true);
+            panelPrt.CommandControls.AddSeparator();
+            panelPrt.CommandControls.AddButton(commandSearchCmd.ButtonDefinition, true, true);
+            panelPrt.CommandControls.AddSeparator();
+            panelPrt.CommandControls.AddButton(editSettingsCmd.ButtonDefinition, true, true);
+            panelPrt.CommandControls.AddButton(sendFeedbackCmd.ButtonDefinition, true, true);
+
+            workFeaturesPanel.CommandControls.AddButton(createFixedWorkPointCmd.ButtonDefinition);
+            workFeaturesPanel.CommandControls.AddButton(editFixedWorkPointCmd.ButtonDefinition);
 
             // Drawings get no work point or colouring buttons, only search, settings and feedback.
-            panel.CommandControls.AddButton(createFixedWorkPointCmd.ButtonDefinition);
-            panel.CommandControls.AddButton(editFixedWorkPointCmd.ButtonDefinition);
-
-            componentDrw.CommandControls.AddButton(commandSearchCmd.ButtonDefinition, true, true);
-            componentDrw.CommandControls.AddSeparator();
-            componentDrw.CommandControls.AddButton(editSettingsCmd.ButtonDefinition, true, true);
-            componentDrw.CommandControls.AddButton(sendFeedbackCmd.ButtonDefinition, true, true);
+            panelDrw.CommandControls.AddButton(commandSearchCmd.ButtonDefinition, true, true);
+            panelDrw.CommandControls.AddSeparator();
+            panelDrw.CommandControls.AddButton(editSettingsCmd.ButtonDefinition, true, true);
+            panelDrw.CommandControls.AddButton(sendFeedbackCmd.ButtonDefinition, true, true);
         }
 
         private static void SetupGa4(Inventor.Application inventor)

@@ -66,8 +66,8 @@ namespace Valrizo.T4I.Labs.Colorizer
                     {
                         // When the asset cannot be assigned directly, it is copied into the
                         // assembly document and that copy is applied.
-                        var asset2 = asset.CopyTo(asmDoc, Type.Missing);
-                        colorizeOcc.Appearance = asset2;
+                        var copiedAsset = asset.CopyTo(asmDoc, Type.Missing);
+                        colorizeOcc.Appearance = copiedAsset;
                     }
 
                 }

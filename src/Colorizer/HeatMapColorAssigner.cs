@@ -21,23 +21,23 @@ namespace Valrizo.T4I.Labs.Colorizer
 
             // first sort color set in order which the keys have
             var sortedColorSets = this.Ascending ? colorSets.OrderBy(x => x.Key).ToArray() : colorSets.OrderByDescending(x => x.Key).ToArray();
-            var l = sortedColorSets.Length;
+            var count = sortedColorSets.Length;
             // The step covers 0 to 255 over half the sets, e.g. 4 sets give 510 / 4 = 127, so
             // green rises 0, 127 and red falls 255, 128.
-            byte step = (byte)(0xff * 2 / l);
-            byte rgb255_1 = 0;
+            byte step = (byte)(0xff * 2 / count);
+            byte channel = 0;
             // The first half keeps green full while red climbs, giving green through yellow.
-            for (var i = 0; i < l / 2; i++)
+            for (var i = 0; i < count / 2; i++)
             {
-                sortedColorSets[i].Color = inventor.TransientObjects.CreateColor(rgb255_1, 0xff, 0, 1);
-                rgb255_1 += step;
+                sortedColorSets[i].Color = inventor.TransientObjects.CreateColor(channel, 0xff, 0, 1);
+                channel += step;
             }
             // The second half starts at full yellow and drains green towards red.
-            rgb255_1 = 0xff;
-            for (var i = l / 2; i < l; i++)
+            channel = 0xff;
+            for (var i = count / 2; i < count; i++)
             {
-                sortedColorSets[i].Color = inventor.TransientObjects.CreateColor(0xff, rgb255_1, 0, 1);
-                rgb255_1 -= step;
+                sortedColorSets[i].Color = inventor.TransientObjects.CreateColor(0xff, channel, 0, 1);
+                channel -= step;
             }
             return sortedColorSets;
         }

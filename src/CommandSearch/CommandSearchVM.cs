@@ -30,7 +30,7 @@ namespace Valrizo.T4I.Labs.CommandSearch
         /// <summary>
         /// Counters for different command types (built-in, additional, without location)
         /// </summary>
-        private int controlDefinitionsCount, builtInCmds, additionalInCmds, cmdsWithLocations, cmdsWithoutLocations, totalCommands;
+        private int controlDefinitionsCount, builtInCmds, additionalCmds, cmdsWithLocations, cmdsWithoutLocations, totalCommands;
 
         /// <summary>
         /// Inventor-specific references and settings
@@ -592,7 +592,7 @@ namespace Valrizo.T4I.Labs.CommandSearch
                     }
                     else
                     {
-                        additionalInCmds++;
+                        additionalCmds++;
                     }
 
                     // Manage CmdItem instance

@@ -107,7 +107,7 @@ namespace Valrizo.T4I.Labs.CommandSearch
         public Point GetMousePosition()
         {
             System.Drawing.Point mousePos = System.Windows.Forms.Control.MousePosition;
-            return new Point((double)mousePos.X, (double)mousePos.Y);
+            return new Point(mousePos.X, mousePos.Y);
         }
 
 

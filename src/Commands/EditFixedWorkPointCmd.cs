@@ -95,9 +95,9 @@ namespace Valrizo.T4I.Labs.Commands
                     doc.UnitsOfMeasure.LengthUnits);
             }
 
-            var x = (string) null;
-            var y = (string) null;
-            var z = (string) null;
+            string x = null;
+            string y = null;
+            string z = null;
 
             // In an assembly, existing mate offsets are used so that parameter expressions show as
             // they were typed and are not replaced by computed numbers.

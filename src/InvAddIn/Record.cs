@@ -14,10 +14,10 @@ namespace InvAddIn
         /// The second argument is stored as the initial accumulated duration; callers pass a zero
         /// span to start a fresh record.
         /// </summary>
-        public Record(DateTime lastTimeStamp, TimeSpan zero)
+        public Record(DateTime lastTimeStamp, TimeSpan sessionDuration)
         {
             DocsLastTimeStamp = lastTimeStamp;
-            DocSessionDuration = zero;
+            DocSessionDuration = sessionDuration;
         }
     }
 }

@@ -19,12 +19,12 @@ namespace InvAddIn
         /// All values are stored as given, with no validation; ExpendedTime carries the summed
         /// session duration for the closed document.
         /// </summary>
-        public Report (string docIdentificator, string docType, string userName, DateTime currenTime, TimeSpan docSessionDuration)
+        public Report (string docIdentificator, string docType, string userName, DateTime currentTime, TimeSpan docSessionDuration)
         {
             DocIdentificator = docIdentificator;
             DocType = docType;
             UserName = userName;
-            RecordCompleted = currenTime;
+            RecordCompleted = currentTime;
             ExpendedTime = docSessionDuration;
         }
     }
